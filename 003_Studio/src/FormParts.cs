@@ -379,7 +379,8 @@ namespace Studio
 					}
 				}
 
-				// フォーム
+				// フォーム（先頭の種類の1バイトを読み飛ばす）
+				fs.ReadByte();
 				fp.Import(fs, ver);
 
 				// サーフェイス

@@ -647,8 +647,21 @@ namespace Studio
 		void AttachClass(PartsBase parts)
 		{
 			pgrid.SelectedObject = parts;
+			pgrid.Refresh();
 		}
 		#endregion
+
+		/// <summary>
+		/// 矢印キーはフォーカス移動ではなくパーツの移動に使う
+		/// </summary>
+		protected override bool IsInputKey(Keys keyData)
+		{
+			Keys k = keyData & Keys.KeyCode;
+			if(k == Keys.Left || k == Keys.Right || k == Keys.Up || k == Keys.Down) {
+				return true;
+			}
+			return base.IsInputKey(keyData);
+		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
@@ -766,7 +779,7 @@ namespace Studio
 
 				Rectangle rect = new Rectangle(rx, ry, rw, rh);
 
-				if(mform.SelectedParts == PartsType.None) {
+				if(mform.SelectedParts == PartsType.Pointer) {
 					using (Pen pen = new Pen(SystemColors.ControlDarkDark)) {
 						pen.DashStyle = DashStyle.Dash;
 						g.DrawRectangle(pen, rect);
@@ -824,6 +837,8 @@ namespace Studio
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			// クリックでキー入力を受け取れるようにする
+			Focus();
 			if(e.Button == MouseButtons.Right) {
 				if(rectanglemode) {
 					Capture = false;
@@ -1020,7 +1035,7 @@ namespace Studio
 					int rh = Math.Abs(startpos.Y - ep.Y);
 					Rectangle rect = new Rectangle(rx, ry, rw, rh);
 
-					if(mform.SelectedParts == PartsType.None) {
+					if(mform.SelectedParts == PartsType.Pointer) {
 						partslist.ResetSelection();
 						foreach(PartsOnForm parts in partslist) {
 							if(parts.Rectangle.IntersectsWith(rect)) {

@@ -259,8 +259,9 @@ namespace Studio
             if (Equals(Serialize(partslist), history[historypos]))
                 return;
 
-            // New snapshots are always appended after the end. Redo entries past historypos stay
-            // unless RemoveRedo is called first.
+            // Redo entries past historypos are dropped first, so the new snapshot follows the
+            // current one.
+            RemoveRedo();
             history.Add(Serialize(partslist));
             historypos = history.Count - 1;
 

@@ -1,0 +1,10 @@
+namespace Studio
+{
+    public class ButtonParts : PartsOnForm
+    {
+        public ButtonParts()
+        {
+            type = PartsType.Button;
+        }
+    }
+}
