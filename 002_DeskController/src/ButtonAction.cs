@@ -30,8 +30,8 @@ namespace DeskController
                 t.Start(isdown);
             }
             else {
-                if (this.task == MacroTask.Single) {
-                    // Single drops a request that repeats the last recorded direction, or when
+                if (this.task == MacroTask.Exclude) {
+                    // Exclude drops a request that repeats the last recorded direction, or when
                     // more than one macro is counted as running, so only state changes pass
                     // through.
                     if (this.last_is_down == isdown || this.taskcount > 1) {
@@ -39,7 +39,7 @@ namespace DeskController
                     }
                 }
                 else {
-                    // Queued mode accepts new requests until the running count reaches 100.
+                    // Reserve (queued) mode accepts new requests until the running count reaches 100.
                     if (this.taskcount >= 100) {
                         return;
                     }
@@ -56,7 +56,7 @@ namespace DeskController
         private void ExecMacro(object o) {
             this.taskcount += 1;
             bool isDown = (bool)o;
-            // The direction is recorded when the macro starts, before it finishes, and Single
+            // The direction is recorded when the macro starts, before it finishes, and Exclude
             // compares new requests against it.
             this.last_is_down = isDown;
 
@@ -65,7 +65,7 @@ namespace DeskController
         }
 
         private void ExecMacroRepeat(object o) {
-            // Repeat threads share one lock, so Single and queued macros run one at a time, and a
+            // Repeat threads share one lock, so Exclude and Reserve macros run one at a time, and a
             // Stop issued while a thread waits here keeps its macro from running.
             lock (this.repleatLock) {
                 if (this.stop)  return;
