@@ -3,7 +3,9 @@
 // Only the members that DeskController calls, doing the real work over System.Net.Sockets.
 // Which adapter stands for the internet connection is set by the environment variable
 // WINRT_STUB_INTERNET_ADAPTER (an interface name such as "lo"); unset, there is no internet
-// profile. Datagram sockets bind to that adapter's IPv4 address when it is set.
+// profile. Datagram sockets bind to that adapter's IPv4 address when it is set. As in the
+// Windows Runtime, the events are raised on thread-pool threads. As in the
+// Windows Runtime, the events are raised on thread-pool threads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -145,17 +147,17 @@ namespace Windows.Networking.Sockets
         {
             listener = new TcpListener(IPAddress.Parse(localHostName.DisplayName), int.Parse(localServiceName));
             listener.Start();
-            AcceptLoop();
+            Task.Run(AcceptLoop);
             return Task.FromResult(0);
         }
 
-        async void AcceptLoop()
+        async Task AcceptLoop()
         {
             try
             {
                 while (true)
                 {
-                    TcpClient c = await listener.AcceptTcpClientAsync();
+                    TcpClient c = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
                     ConnectionReceived?.Invoke(this, new StreamSocketListenerConnectionReceivedEventArgs { Socket = new StreamSocket(c) });
                 }
             }
@@ -186,17 +188,17 @@ namespace Windows.Networking.Sockets
         public Task BindServiceNameAsync(string localServiceName)
         {
             udp = new UdpClient(new IPEndPoint(NetworkInformation.InternetAddress(), int.Parse(localServiceName)));
-            ReceiveLoop();
+            Task.Run(ReceiveLoop);
             return Task.FromResult(0);
         }
 
-        async void ReceiveLoop()
+        async Task ReceiveLoop()
         {
             try
             {
                 while (true)
                 {
-                    UdpReceiveResult r = await udp.ReceiveAsync();
+                    UdpReceiveResult r = await udp.ReceiveAsync().ConfigureAwait(false);
                     MessageReceived?.Invoke(this, new DatagramSocketMessageReceivedEventArgs
                     {
                         data = r.Buffer,
@@ -235,7 +237,7 @@ namespace Windows.Networking.Sockets
         {
             byte[] b = pending.ToArray();
             pending.SetLength(0);
-            await udp.SendAsync(b, b.Length, remote);
+            await udp.SendAsync(b, b.Length, remote).ConfigureAwait(false);
             return true;
         }
 
