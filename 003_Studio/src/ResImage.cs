@@ -19,7 +19,8 @@ namespace Studio
 		public ResImage(byte[] data)
 		{
 			rowdata = data;
-			image = Image.FromStream(new MemoryStream(data));
+			// 32ビットARGBにコピーする（Monoのlibgdiplusは全面を覆う不透明な画像を描けない）
+			image = new Bitmap(Image.FromStream(new MemoryStream(data)));
 		}
 
 		public ResImage(Stream s) : this(ReadAll(s))
