@@ -274,6 +274,32 @@ public class StudioTests : IDisposable
     }
 
     [Fact]
+    public void ImagePropertiesAndTheBorderButtonShowInTheBox()
+    {
+        var ms = new MemoryStream();
+        var red = new Bitmap(8, 6);
+        using (Graphics g = Graphics.FromImage(red))
+            g.Clear(Color.Red);
+        red.Save(ms, ImageFormat.Jpeg);
+        PartsBase.resource[0x77] = new ResImage(ms.ToArray());
+        var fpanel = (FloatPanelParts)Create(PartsType.FloatPanel, 100, 100, 40, 40);
+        fpanel.DefaultImage = "77";
+        Click(400, 400);
+        Func<Bitmap> shot = () =>
+        {
+            var bmp = new Bitmap(640, 480);
+            box.DrawToBitmap(bmp, new Rectangle(0, 0, 640, 480));
+            return bmp;
+        };
+        Bitmap on = shot();
+        Assert.True(on.GetPixel(120, 120).R > 200);
+        Assert.Contains(Enumerable.Range(104, 12), x => on.GetPixel(x, 100).ToArgb() != Color.Black.ToArgb());
+        form.tsBorder.PerformClick();
+        Bitmap off = shot();
+        Assert.DoesNotContain(Enumerable.Range(104, 12), x => off.GetPixel(x, 100).ToArgb() != Color.Black.ToArgb());
+    }
+
+    [Fact]
     public void PanelsGiveTheirCommandText()
     {
         var g = new GroupPanel();
