@@ -90,7 +90,9 @@ public class DeskControllerTests
         Stream st = guest.GetStream();
         // button 7, Reserve: down = KeyDown 'A', up = KeyUp 'A'; button 8, Immediate: right mouse button
         st.Write(new byte[] { 1, 7, 1, 2, 0, 0x41, 2, 1, 0x41, 1, 8, 2, 2, 2, 1, 2, 3, 1 }, 0, 18);
-        st.Write(new byte[] { 2, 7, 1, 2, 7, 0, 2, 8, 1 }, 0, 9);
+        st.Write(new byte[] { 2, 7, 1 }, 0, 3);
+        WaitFor(() => { lock (log) return log.Count == 1; });
+        st.Write(new byte[] { 2, 7, 0, 2, 8, 1 }, 0, 6);
         WaitFor(() => { lock (log) return log.Count == 3; });
         Assert.Equal(new[] { "WiFi KeyDown 65", "WiFi KeyUp 65" }, log.Where(m => m.Contains("Key")));
         Assert.Contains("WiFi MouseDown 1", log);
