@@ -39,7 +39,7 @@ namespace DeskController
                     }
                 }
                 else {
-                    // Reserve (queued) mode accepts new requests until the running count reaches 100.
+                    // Queued mode accepts new requests until the running count reaches 100.
                     if (this.taskcount >= 100) {
                         return;
                     }
