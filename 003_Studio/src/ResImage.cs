@@ -20,7 +20,8 @@ namespace Studio
 		{
 			rowdata = data;
 			// 32ビットARGBにコピーする（Monoのlibgdiplusは全面を覆う不透明な画像を描けない）
-			image = new Bitmap(Image.FromStream(new MemoryStream(data)));
+			using (Image decoded = Image.FromStream(new MemoryStream(data)))
+				image = new Bitmap(decoded);
 		}
 
 		public ResImage(Stream s) : this(ReadAll(s))

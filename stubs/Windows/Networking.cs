@@ -153,16 +153,10 @@ namespace Windows.Networking.Sockets
 
         async Task AcceptLoop()
         {
-            try
+            while (true)
             {
-                while (true)
-                {
-                    TcpClient c = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
-                    ConnectionReceived?.Invoke(this, new StreamSocketListenerConnectionReceivedEventArgs { Socket = new StreamSocket(c) });
-                }
-            }
-            catch (ObjectDisposedException)
-            {
+                TcpClient c = await listener.AcceptTcpClientAsync().ConfigureAwait(false);
+                ConnectionReceived?.Invoke(this, new StreamSocketListenerConnectionReceivedEventArgs { Socket = new StreamSocket(c) });
             }
         }
     }
@@ -194,21 +188,15 @@ namespace Windows.Networking.Sockets
 
         async Task ReceiveLoop()
         {
-            try
+            while (true)
             {
-                while (true)
+                UdpReceiveResult r = await udp.ReceiveAsync().ConfigureAwait(false);
+                MessageReceived?.Invoke(this, new DatagramSocketMessageReceivedEventArgs
                 {
-                    UdpReceiveResult r = await udp.ReceiveAsync().ConfigureAwait(false);
-                    MessageReceived?.Invoke(this, new DatagramSocketMessageReceivedEventArgs
-                    {
-                        data = r.Buffer,
-                        RemoteAddress = new HostName(r.RemoteEndPoint.Address.ToString()),
-                        RemotePort = r.RemoteEndPoint.Port.ToString()
-                    });
-                }
-            }
-            catch (ObjectDisposedException)
-            {
+                    data = r.Buffer,
+                    RemoteAddress = new HostName(r.RemoteEndPoint.Address.ToString()),
+                    RemotePort = r.RemoteEndPoint.Port.ToString()
+                });
             }
         }
 
@@ -249,11 +237,6 @@ namespace Windows.Networking.Sockets
     public sealed class SocketStream : IInputStream
     {
         internal Stream stream;
-
-        public void Dispose()
-        {
-            stream.Dispose();
-        }
     }
 }
 
@@ -263,10 +246,9 @@ namespace Windows.Storage.Streams
 
     public interface IBuffer
     {
-        uint Length { get; }
     }
 
-    public interface IInputStream : IDisposable
+    public interface IInputStream
     {
     }
 
@@ -279,7 +261,6 @@ namespace Windows.Storage.Streams
     sealed class WindowsRuntimeBuffer : IBuffer
     {
         internal byte[] data;
-        public uint Length { get { return (uint)data.Length; } }
     }
 
     public sealed class DataReader
