@@ -4,7 +4,6 @@
 // Which adapter stands for the internet connection is set by the environment variable
 // WINRT_STUB_INTERNET_ADAPTER (an interface name such as "lo"); unset, there is no internet
 // profile. Datagram sockets bind to that adapter's IPv4 address when it is set. As in the
-// Windows Runtime, the events are raised on thread-pool threads. As in the
 // Windows Runtime, the events are raised on thread-pool threads.
 using System;
 using System.Collections.Generic;
