@@ -76,6 +76,15 @@ public class StudioTests : IDisposable
         return ms.ToArray();
     }
 
+    static byte[] CameraJpeg()
+    {
+        var ms = new MemoryStream();
+        new Bitmap(8, 6).Save(ms, ImageFormat.Jpeg);
+        // An Exif segment first, as a camera writes it, then the rest of the file
+        byte[] exif = { 0xff, 0xd8, 0xff, 0xe1, 0, 8, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0 };
+        return exif.Concat(ms.ToArray().Skip(2)).ToArray();
+    }
+
     [Fact]
     public void StartShowsTheFormInTheBoxAndTheGrid()
     {
@@ -140,14 +149,17 @@ public class StudioTests : IDisposable
     public void AlignAndSameSizeFromToolbarAndContextMenu()
     {
         PartsOnForm a = Create(PartsType.Button, 10, 10, 60, 40);
+        form.ClientSize = new Size(500, 400);
+        ((Panel)box.Parent).AutoScrollPosition = new Point(100, 100);
         form.tsRight.PerformClick();
-        Assert.Equal(580, a.Rectangle.X);
+        form.tsBottom.PerformClick();
+        Assert.Equal(new Point(580, 440), a.Rectangle.Location);
         PartsOnForm b = Create(PartsType.Button, 100, 80, 30, 20);
         Drag(5, 5, 639, 479);
         form.tsLeft.PerformClick();
         Assert.Equal(100, a.Rectangle.X);
         form.cmTop.PerformClick();
-        Assert.Equal(10, b.Rectangle.Y);
+        Assert.Equal(80, a.Rectangle.Y);
         form.tsBoth.PerformClick();
         Assert.Equal(a.Rectangle.Size, b.Rectangle.Size);
     }
@@ -245,8 +257,12 @@ public class StudioTests : IDisposable
 
         string dir = Path.Combine(Path.GetTempPath(), "studio-export");
         Directory.CreateDirectory(dir);
+        byte[] jpeg = CameraJpeg();
+        PartsBase.resource[0x5678] = new ResImage(jpeg);
+        box.formparts.BackgroundImage = "5678";
         box.formparts.ExportResources(dir);
         Assert.Equal(png, File.ReadAllBytes(Path.Combine(dir, "1234.png")));
+        Assert.Equal(jpeg, File.ReadAllBytes(Path.Combine(dir, "5678.jpg")));
     }
 
     [Fact]

@@ -447,7 +447,7 @@ namespace Studio
 						string ext = null;
 						if (data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N')
 							ext = ".png";
-						else if (data[0] == 0xff && data[1] == 0xd8 && data[2] == 0xff && data[3] == 0xe0)
+						else if (data[0] == 0xff && data[1] == 0xd8 && data[2] == 0xff)
 							ext = ".jpg";
 						if (ext != null)
 							File.WriteAllBytes(dir + hash.ToString("x") + ext, data);

@@ -134,19 +134,20 @@ namespace Studio
 			// Otherwise the last path is overwritten without asking.
 			if(saveas || String.IsNullOrEmpty(FileUtility.LastSavePath)) {
 				// ファイルダイアログを表示する
-				SaveFileDialog savedlg = new SaveFileDialog();
-				savedlg.DefaultExt       = ".wcs";
-				savedlg.FileName         = "notitle.wcs";
-				savedlg.Filter           = "WinController Skin(*.wcs)|*.wcs|All Files(*.*)|*.*";
+				using(SaveFileDialog savedlg = new SaveFileDialog()) {
+					savedlg.DefaultExt       = ".wcs";
+					savedlg.FileName         = "notitle.wcs";
+					savedlg.Filter           = "WinController Skin(*.wcs)|*.wcs|All Files(*.*)|*.*";
 
-				if(Path.IsPathRooted(FileUtility.LastSavePath)) {
-					savedlg.InitialDirectory = Path.GetDirectoryName(FileUtility.LastSavePath);
-				}
+					if(Path.IsPathRooted(FileUtility.LastSavePath)) {
+						savedlg.InitialDirectory = Path.GetDirectoryName(FileUtility.LastSavePath);
+					}
 
-				if(savedlg.ShowDialog() == DialogResult.Cancel) {
-					return;
+					if(savedlg.ShowDialog() == DialogResult.Cancel) {
+						return;
+					}
+					filename = savedlg.FileName;
 				}
-				filename = savedlg.FileName;
 			} else {
 				filename = FileUtility.LastSavePath;
 			}
@@ -169,21 +170,21 @@ namespace Studio
 
 		void OnClickLoad(object sender, EventArgs e)
 		{
-			OpenFileDialog opendlg = new OpenFileDialog();
+			using(OpenFileDialog opendlg = new OpenFileDialog()) {
+				opendlg.DefaultExt = ".wcs";
+				opendlg.FileName   = "*.wcs";
+				opendlg.Filter     = "WinController Skin(*.wcs)|*.wcs|All Files(*.*)|*.*";
 
-			opendlg.DefaultExt = ".wcs";
-			opendlg.FileName   = "*.wcs";
-			opendlg.Filter     = "WinController Skin(*.wcs)|*.wcs|All Files(*.*)|*.*";
+				if(Path.IsPathRooted(FileUtility.LastSavePath)) {
+					opendlg.InitialDirectory = Path.GetDirectoryName(FileUtility.LastSavePath);
+				}
 
-			if(Path.IsPathRooted(FileUtility.LastSavePath)) {
-				opendlg.InitialDirectory = Path.GetDirectoryName(FileUtility.LastSavePath);
+				if(opendlg.ShowDialog() == DialogResult.Cancel) {
+					return ;
+				}
+
+				LoadParts(opendlg.FileName);
 			}
-
-			if(opendlg.ShowDialog() == DialogResult.Cancel) {
-				return ;
-			}
-
-			LoadParts(opendlg.FileName);
 		}
 
 		void OnClickExRes(object sender, EventArgs e)
@@ -356,13 +357,13 @@ namespace Studio
 				PartsOnForm p = partslist.SelectionList[0];
 				switch(align) {
 				case ArrangeAlignment.Bottom:
-					p.partsrect.Y = Bottom - p.partsrect.Height;
+					p.partsrect.Y = ClientSize.Height - p.partsrect.Height;
 					break;
 				case ArrangeAlignment.Left:
 					p.partsrect.X = 0;
 					break;
 				case ArrangeAlignment.Right:
-					p.partsrect.X = Right - p.partsrect.Width;
+					p.partsrect.X = ClientSize.Width - p.partsrect.Width;
 					break;
 				case ArrangeAlignment.Top:
 					p.partsrect.Y = 0;
