@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -54,8 +55,7 @@ public class DeskControllerTests
         }
     }
 
-    [Fact]
-    public void DiscoveryDatagramIsAnsweredWithTheAddress()
+    static string Discover()
     {
         int port = FreePort();
         new TcpServer().Start(port);
@@ -65,7 +65,25 @@ public class DeskControllerTests
         var remote = new IPEndPoint(IPAddress.Loopback, port);
         Thread.Sleep(300);
         udp.Send(hello, hello.Length, remote);
-        Assert.Equal("DeskContHost:127.0.0.1", Encoding.UTF8.GetString(udp.Receive(ref remote)));
+        return Encoding.UTF8.GetString(udp.Receive(ref remote));
+    }
+
+    [Fact]
+    public void DiscoveryDatagramIsAnsweredWithTheAddress()
+    {
+        Assert.Equal("DeskContHost:127.0.0.1", Discover());
+    }
+
+    [Fact]
+    public void DiscoveryIsAnsweredWhenTheInternetAdapterHasNoIPv4Address()
+    {
+        NetworkInterface nic = NetworkInterface.GetAllNetworkInterfaces()
+            .FirstOrDefault(n => !n.GetIPProperties().UnicastAddresses.Any(a => a.Address.AddressFamily == AddressFamily.InterNetwork));
+        // Nothing to show on a machine whose every adapter has an IPv4 address
+        if (nic == null)
+            return;
+        Environment.SetEnvironmentVariable("WINRT_STUB_INTERNET_ADAPTER", nic.Name);
+        Assert.StartsWith("DeskContHost:", Discover());
     }
 
     [Fact]

@@ -35,9 +35,9 @@ namespace DeskController
                 ConnectionProfile icp = NetworkInformation.GetInternetConnectionProfile();
                 try
                 {
-                    // Matches the IPv4 address on the internet adapter. More than one match, or no
-                    // internet profile, throws and falls back; no match leaves localhost null.
-                    localhost = NetworkInformation.GetHostNames().Where(q => q.Type == HostNameType.Ipv4).Where(hn => hn.IPInformation != null && hn.IPInformation.NetworkAdapter != null && hn.IPInformation.NetworkAdapter.NetworkAdapterId == icp.NetworkAdapter.NetworkAdapterId).SingleOrDefault();
+                    // Matches the IPv4 address on the internet adapter. No match, more than one, or
+                    // no internet profile throws and falls back.
+                    localhost = NetworkInformation.GetHostNames().Where(q => q.Type == HostNameType.Ipv4).Where(hn => hn.IPInformation != null && hn.IPInformation.NetworkAdapter != null && hn.IPInformation.NetworkAdapter.NetworkAdapterId == icp.NetworkAdapter.NetworkAdapterId).Single();
                 }
                 catch
                 {

@@ -3,8 +3,8 @@
 // Only the members that DeskController calls, doing the real work over System.Net.Sockets.
 // Which adapter stands for the internet connection is set by the environment variable
 // WINRT_STUB_INTERNET_ADAPTER (an interface name such as "lo"); unset, there is no internet
-// profile. Datagram sockets bind to that adapter's IPv4 address when it is set. As in the
-// Windows Runtime, the events are raised on thread-pool threads.
+// profile. Datagram sockets bind to that adapter's IPv4 address if it has one, else to every
+// address. As in the Windows Runtime, the events are raised on thread-pool threads.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -99,7 +99,7 @@ namespace Windows.Networking.Connectivity
             if (p == null)
                 return IPAddress.Any;
             return p.NetworkAdapter.nic.GetIPProperties().UnicastAddresses
-                .Select(a => a.Address).First(a => a.AddressFamily == AddressFamily.InterNetwork);
+                .Select(a => a.Address).FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Any;
         }
     }
 }
