@@ -215,15 +215,14 @@ public class ButtonActionTests
     }
 
     [Fact]
-    public void ReserveQueuesEveryRequestAndRunsThemOneAtATime()
+    public void ReserveQueuesAHundredRequestsAndRunsThemOneAtATime()
     {
         ButtonAction b = Make(MacroTask.Reserve);
-        b.AppendTask(true);
-        b.AppendTask(false);
-        b.AppendTask(true);
-        gate.Release(3);
-        Settle(3);
-        Assert.Equal(3, steps.Count);
+        for (int i = 0; i < 101; i++)
+            b.AppendTask(i % 2 == 0);
+        gate.Release(101);
+        Settle(100);
+        Assert.Equal(100, steps.Count);
         Assert.Equal(1, most);
     }
 

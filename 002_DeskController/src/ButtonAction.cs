@@ -27,25 +27,28 @@ namespace DeskController
                 // Immediate starts a new thread for every request, with no lock, count limit or
                 // direction check.
                 System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.ExecMacro));
+                System.Threading.Interlocked.Increment(ref this.taskcount);
                 t.Start(isdown);
             }
             else {
                 if (this.task == MacroTask.Exclude) {
-                    // Exclude drops a request that repeats the last recorded direction, or when
-                    // more than one macro is counted as running, so only state changes pass
+                    // Exclude drops a request that repeats the last accepted direction, or when
+                    // more than one request is waiting or running, so only state changes pass
                     // through.
                     if (this.last_is_down == isdown || this.taskcount > 1) {
                         return;
                     }
+                    this.last_is_down = isdown;
                 }
                 else {
-                    // Queued mode accepts new requests until the running count reaches 100.
+                    // Queued mode accepts new requests until 100 are waiting or running.
                     if (this.taskcount >= 100) {
                         return;
                     }
                 }
 
                 System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.ExecMacroRepeat));
+                System.Threading.Interlocked.Increment(ref this.taskcount);
                 t.Start(isdown);
             }
         }
@@ -54,14 +57,13 @@ namespace DeskController
         /// マクロ実行ThreadStart
         /// </summary>
         private void ExecMacro(object o) {
-            this.taskcount += 1;
             bool isDown = (bool)o;
-            // The direction is recorded when the macro starts, before it finishes, and Exclude
-            // compares new requests against it.
+            // The direction is recorded again when the macro starts; Exclude has already recorded
+            // it when the request was accepted.
             this.last_is_down = isDown;
 
             this.nw.ExecMacro(isDown ? this.down : this.up);
-            this.taskcount -= 1;
+            System.Threading.Interlocked.Decrement(ref this.taskcount);
         }
 
         private void ExecMacroRepeat(object o) {
