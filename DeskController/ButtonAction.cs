@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Web;
 
 namespace DeskController
 {
@@ -8,7 +7,7 @@ namespace DeskController
     /// 出力はこのクラスを経由で行う
     /// </summary>
     public class ButtonAction {
-        private object repleatLock = new object();
+        private object repeatLock = new object();
         public ButtonAction(ControllerNetwork n, MacroTask task, byte[] down, byte[] up) {
             this.nw = n;
             this.task = task;
@@ -69,7 +68,7 @@ namespace DeskController
         private void ExecMacroRepeat(object o) {
             // Repeat threads share one lock, so Exclude and Reserve macros run one at a time, and a
             // Stop issued while a thread waits here keeps its macro from running.
-            lock (this.repleatLock) {
+            lock (this.repeatLock) {
                 if (this.stop)  return;
                 ExecMacro(o);
             }

@@ -12,8 +12,8 @@ namespace DeskController
 {
     public class TcpServer : NetworkServer
     {
-        private StreamSocketListener l;
-        private DatagramSocket al;
+        private StreamSocketListener listener;
+        private DatagramSocket datagram;
         private HostName localhost;
 
         public TcpServer()
@@ -45,16 +45,16 @@ namespace DeskController
                     // catch.
                     localhost = NetworkInformation.GetHostNames().Where(q => q.Type == HostNameType.Ipv4).First();
                 }
-                l = new StreamSocketListener();
+                listener = new StreamSocketListener();
                 // The handler is attached before binding so that no early connection goes
                 // unhandled.
-                l.ConnectionReceived += OnConnectionReceived;
-                await l.BindEndpointAsync(localhost, port.ToString());
+                listener.ConnectionReceived += OnConnectionReceived;
+                await listener.BindEndpointAsync(localhost, port.ToString());
                 // The address is reported only after the stream bind succeeds.
                 TrigGetAddress(localhost.DisplayName);
-                al = new DatagramSocket();
-                al.MessageReceived += OnMessageReceived;
-                await al.BindServiceNameAsync(port.ToString());
+                datagram = new DatagramSocket();
+                datagram.MessageReceived += OnMessageReceived;
+                await datagram.BindServiceNameAsync(port.ToString());
             }
             catch (Exception ex)
             {
@@ -83,9 +83,7 @@ namespace DeskController
                     os.Dispose();
                 }
             }
-#pragma warning disable CS0168 // Variable is declared but never used
-            catch (Exception ex)
-#pragma warning restore CS0168 // Variable is declared but never used
+            catch (Exception)
             {
             }
         }
