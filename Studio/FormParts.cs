@@ -247,13 +247,13 @@ namespace Studio
 				bw.Write(b);
 
 				// サムネイルの書き込み
-				if (thumb == null || thumb.rowdata == null)
+				if (thumb == null || thumb.rawdata == null)
 					bw.Write(0);
 				else {
 					// A thumbnail length of 0 means no thumbnail, matching the sz > 0 check in
 					// Load.
-					bw.Write(thumb.rowdata.Length);
-					bw.Write(thumb.rowdata);
+					bw.Write(thumb.rawdata.Length);
+					bw.Write(thumb.rawdata);
 				}
 
 				// イメージリソースのハッシュコード
@@ -276,8 +276,8 @@ namespace Studio
 					{
 						cnt ++;
 						bw.Write(hash);
-						bw.Write((uint)resource[hash].rowdata.Length);
-						bw.Write(resource[hash].rowdata);
+						bw.Write((uint)resource[hash].rawdata.Length);
+						bw.Write(resource[hash].rawdata);
 					}
 				}
 				long pos2 = fs.Position;
@@ -439,7 +439,7 @@ namespace Studio
 			{
 				if (resource.TryGetValue(hash, out ri))
 				{
-					var data = ri.rowdata;
+					var data = ri.rawdata;
 					// Only PNG and JPEG headers are recognised; any other format is skipped
 					// without an error.
 					if (data.Length > 4)

@@ -111,7 +111,7 @@ namespace Studio
 			m.cmPaste.Click += OnClickPaste;
 			m.cmDelete.Click += OnClickDelete;
 
-			m.cmSendBack.Click += onClickSendBack;
+			m.cmSendBack.Click += OnClickSendBack;
 
 			// page change
 
@@ -234,8 +234,8 @@ namespace Studio
 				DataObject obj    = new DataObject();
 				// The selection is put on the clipboard as a byte array under the private
 				// WCPartsList format. Paste reads it back only from that format.
-				byte[]     nmedia = partslist.SerializeSelection();
-				obj.SetData(WCPartsList, nmedia);
+				byte[]     data   = partslist.SerializeSelection();
+				obj.SetData(WCPartsList, data);
 				Clipboard.SetDataObject(obj, true);
 				mform.UpdateMenu(partslist);
 			}
@@ -265,8 +265,8 @@ namespace Studio
 			}
 
 			// must deserialize from clipboard
-			byte[] nmedia = (byte[])Clipboard.GetData(WCPartsList);
-			List<PartsOnForm> plist = PartsList.Deserialize(nmedia);
+			byte[] data = (byte[])Clipboard.GetData(WCPartsList);
+			List<PartsOnForm> plist = PartsList.Deserialize(data);
 
 			// This finds the top-left corner of the pasted group so the group can be moved as a
 			// whole. If the list is empty the loop never runs and the MaxValue start is never
@@ -315,7 +315,7 @@ namespace Studio
 				ResetSelection();
 			}
 		}
-		void onClickSendBack(object sender, EventArgs e)
+		void OnClickSendBack(object sender, EventArgs e)
 		{
 			partslist.SendBack();
 			Refresh();
@@ -496,8 +496,8 @@ namespace Studio
 
 			// take arrange base
 			PartsOnForm parts0 = partslist.SelectionList[0];
-			int stdwidthr  = parts0.partsrect.Width;
-			int stdheightr = parts0.partsrect.Height;
+			int stdwidth  = parts0.partsrect.Width;
+			int stdheight = parts0.partsrect.Height;
 
 			foreach(PartsOnForm parts in partslist.SelectionList) {
 				if(parts == parts0) {
@@ -506,10 +506,10 @@ namespace Studio
 				}
 
 				if((arrange & SizeArrange.Width) != 0) {
-					parts.partsrect.Width = stdwidthr;
+					parts.partsrect.Width = stdwidth;
 				}
 				if((arrange & SizeArrange.Height) != 0) {
-					parts.partsrect.Height = stdheightr;
+					parts.partsrect.Height = stdheight;
 				}
 			}
 			Refresh();
@@ -724,12 +724,8 @@ namespace Studio
 						}
 					}
 
-					foreach(PartsBase parts in partslist.SelectionList) {
-						PartsOnForm opparts = parts as PartsOnForm;
-						if(opparts == null) {
-							continue;
-						}
-						MoveParts(opparts, mx, my);
+					foreach(PartsOnForm parts in partslist.SelectionList) {
+						MoveParts(parts, mx, my);
 					}
 					Refresh();
 				}
@@ -981,12 +977,8 @@ namespace Studio
 					int mx = e.Location.X - startpos.X;
 					int my = e.Location.Y - startpos.Y;
 
-					foreach(PartsBase parts in partslist.SelectionList) {
-						PartsOnForm opparts = parts as PartsOnForm;
-						if(opparts == null) {
-							continue;
-						}
-						MoveParts(opparts, mx, my);
+					foreach(PartsOnForm parts in partslist.SelectionList) {
+						MoveParts(parts, mx, my);
 					}
 
 					startpos = e.Location;
@@ -1151,7 +1143,6 @@ namespace Studio
 		{
 			if(e.Data.GetDataPresent(typeof(PartsType))) {
 				Point clpos = this.PointToClient(new Point(e.X, e.Y));
-				partslist.GetPartsState(clpos);
 				// A part dropped from the toolbox is created 100 by 50 pixels, with its top-left
 				// corner at the drop point.
 				Rectangle partsrect = new Rectangle(clpos.X, clpos.Y, 100, 50);

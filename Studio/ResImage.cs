@@ -13,12 +13,12 @@ namespace Studio
 	/// </summary>
 	public class ResImage
 	{
-		public byte[] rowdata;				// 画像ファイルのデータ
+		public byte[] rawdata;				// 画像ファイルのデータ
 		public Image image;					// 画像
 
 		public ResImage(byte[] data)
 		{
-			rowdata = data;
+			rawdata = data;
 			// 32ビットARGBにコピーする（Monoのlibgdiplusは全面を覆う不透明な画像を描けない）
 			using (Image decoded = Image.FromStream(new MemoryStream(data)))
 				image = new Bitmap(decoded);
@@ -68,7 +68,7 @@ namespace Studio
 			ResImage ri = OpenImage();
 			if (ri == null)
 				return value;
-			int hash = BitConverter.ToInt32(MD5.Create().ComputeHash(ri.rowdata), 0);
+			int hash = BitConverter.ToInt32(MD5.Create().ComputeHash(ri.rawdata), 0);
 			PartsBase.resource[hash] = ri;
 			return hash.ToString("x");
 		}

@@ -252,7 +252,7 @@ public class StudioTests : IDisposable
         var loaded = new MemoryStream();
         box.partslist.Serialize(loaded);
         Assert.Equal(saved.ToArray(), loaded.ToArray());
-        Assert.Equal(png, PartsBase.resource[0x1234].rowdata);
+        Assert.Equal(png, PartsBase.resource[0x1234].rawdata);
         Assert.Equal(1, ((GroupPanelParts)Parts()[5]).GetPage(0).PartsList.Count);
 
         string dir = Path.Combine(Path.GetTempPath(), "studio-export");
